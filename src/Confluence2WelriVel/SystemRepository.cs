@@ -8,8 +8,8 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
 using Dapper;
-using static QuestionImporter.WelriVelQuestion;
-using static QuestionImporter.ConfluenceQuestion;
+using QuestionImporter.WelriVelQuestion;
+using QuestionImporter.ConfluenceQuestion;
 
 namespace QuestionImporter
 {
@@ -102,7 +102,7 @@ namespace QuestionImporter
         {
             var param = new
             {
-                SourceId = sourceId
+                SOURCE_ID = sourceId
             };
 
             var result = Query<AO_144497_POSTS>(Queries.GetWelriVelQuestionBySourceId, param).FirstOrDefault();
@@ -251,7 +251,7 @@ namespace QuestionImporter
             var relatedTagIds = postTags.Select(x => x.TAG_ID).Distinct().ToList();
 
             var tagQuery = string.Format(Queries.GetWelriVelPostTagByTagIds, string.Join(",", relatedTagIds.Select(x => string.Format("'{0}'", x))));
-            var existingPostTags = Query<AO_144497_POST_TAGS>(tagQuery);
+            var existingPostTags = relatedTagIds.Count > 0 ? Query<AO_144497_POST_TAGS>(tagQuery) : new List<AO_144497_POST_TAGS>();
             var countTags = new List<AO_144497_TAGS>();
             foreach (var tagId in relatedTagIds)
             {
@@ -272,7 +272,7 @@ namespace QuestionImporter
 
         public int UpdateWelriVelComment(AO_144497_COMMENTS comment)
         {
-            var existingComment = Query<AO_144497_COMMENTS>(Queries.GetWelriVelCommentBySourceId, new { SourceId = comment.SOURCE_ID }).FirstOrDefault();
+            var existingComment = Query<AO_144497_COMMENTS>(Queries.GetWelriVelCommentBySourceId, new { SOURCE_ID = comment.SOURCE_ID }).FirstOrDefault();
 
             if (existingComment == null)
             {
@@ -299,19 +299,19 @@ namespace QuestionImporter
         {
             Execute(Queries.UpdateWelriVelAcceptedAnswerId, new
             {
-                QuestionId = questionId,
-                AnswerId = answerId
+                ID = questionId,
+                ACCEPTED_ANSWER_ID = answerId
             });
 
             Execute(Queries.ResetWelriVelAcceptedAnswerOfQuestion, new
             {
-                QuestionId = questionId
+                PARENT_ID = questionId
             });
 
             Execute(Queries.UpdateWelriVelAcceptedAnswerId, new
             {
-                QuestionId = questionId,
-                AnswerId = answerId
+                ID = questionId,
+                ACCEPTED_ANSWER_ID = answerId
             });
 
             return 1;
@@ -328,8 +328,8 @@ namespace QuestionImporter
         {
             var result = Query<AO_144497_VOTES>(Queries.GetWelriVelVoteByPostIdAndUserId, new
             {
-                PostId = postId,
-                UserId = userId
+                POST_ID = postId,
+                USER_ID = userId
             }).FirstOrDefault();
 
             return result;
@@ -365,8 +365,8 @@ namespace QuestionImporter
 
                 Execute(Queries.UpdateWelriVelPostScore, new
                 {
-                    Score = postScore,
-                    PostId = postId
+                    SCORE = postScore,
+                    ID = postId
                 });
             }
 
@@ -375,14 +375,14 @@ namespace QuestionImporter
 
         public List<AO_144497_VOTES> GetWelriVelVotesByPostId(long postId)
         {
-            var result = Query<AO_144497_VOTES>(Queries.GetWelriVelVotesByPostId, new { PostId = postId });
+            var result = Query<AO_144497_VOTES>(Queries.GetWelriVelVotesByPostId, new { POST_ID = postId });
 
             return result;
         }
 
         public long GetConfluencePageIdBySpaceKeyAndTitle(string spaceKey, string pageTitle)
         {
-            var result = Query<long>(Queries.GetConfluencePageIdBySpaceKeyAndTitle, new { SpaceKey = spaceKey, PageTitle = pageTitle }).FirstOrDefault();
+            var result = Query<long>(Queries.GetConfluencePageIdBySpaceKeyAndTitle, new { LOWERSPACEKEY = spaceKey, LOWERTITLE = pageTitle }).FirstOrDefault();
 
             return result;
         }
