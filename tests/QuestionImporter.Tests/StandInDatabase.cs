@@ -77,12 +77,11 @@ namespace QuestionImporter.Tests
             return output.ToString();
         }
 
-        // The SQL is written for PostgreSQL; as SystemRepository does, the quotes go on MySQL
         public void Execute(string sql)
         {
             using (var connection = Connect())
             {
-                connection.Execute(serverType == "[PGSQL]" ? sql : sql.Replace("\"", ""));
+                connection.Execute(ForServer(sql));
             }
         }
 
@@ -90,13 +89,19 @@ namespace QuestionImporter.Tests
         {
             using (var connection = Connect())
             {
-                return connection.Query<T>(serverType == "[PGSQL]" ? sql : sql.Replace("\"", "")).AsList();
+                return connection.Query<T>(ForServer(sql)).AsList();
             }
         }
 
         public AO_144497_POSTS Post(long sourceId)
         {
             return Query<AO_144497_POSTS>("SELECT * FROM \"AO_144497_POSTS\" WHERE \"SOURCE_ID\" = " + sourceId).Single();
+        }
+
+        // The SQL is written for PostgreSQL; as SystemRepository does, the quotes go on MySQL
+        private string ForServer(string sql)
+        {
+            return serverType == "[PGSQL]" ? sql : sql.Replace("\"", "");
         }
 
         private IDbConnection Connect()
