@@ -12,10 +12,10 @@ namespace QuestionImporter.Tests
         [Fact]
         public void Start_ShowsTheDatabaseWithItsPasswordHidden()
         {
-            var output = new StandInDatabase("[PGSQL]").Load(withData: false).Run();
+            var output = new StandInDatabase("[PGSQL]").Load(withData: false).Run(";Application Name={QuestionImporter}");
 
             Assert.Contains("Database type:\n[PGSQL]\nConfluence database:\n", output);
-            Assert.Contains("password=*****", output);
+            Assert.Contains("password=*****;application name={QuestionImporter}", output);
             Assert.DoesNotContain("password=confluence", output);
             Assert.Contains("Confluence questions: 0", output);
             Assert.Contains("Imported successfully.", output);

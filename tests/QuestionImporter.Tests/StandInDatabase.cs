@@ -44,10 +44,10 @@ namespace QuestionImporter.Tests
             return this;
         }
 
-        // Runs the program as a user does, with a Confluence.config for this database
-        public string Run()
+        // Runs the program as a user does, with a Confluence.config for this database and any further connection options
+        public string Run(string connectionOptions = "")
         {
-            return RunProgram(NewDirectory(), serverType + ";#" + connectionString + "\nConfluence base URL;#" + BaseUrl + "/\n");
+            return RunProgram(NewDirectory(), serverType + ";#" + connectionString + connectionOptions + "\nConfluence base URL;#" + BaseUrl + "/\n");
         }
 
         public static string NewDirectory()

@@ -40,7 +40,7 @@ namespace QuestionImporter
                 Message = new StringBuilder();
             }
             Message.AppendLine(message);
-            Console.WriteLine(message, values);
+            Console.WriteLine(values.Length == 0 ? message : string.Format(message, values));
         }
 
         // Import Questions and Answers from Confluence Questions & Answer
