@@ -13,7 +13,7 @@ using QuestionImporter.ConfluenceQuestion;
 
 namespace QuestionImporter
 {
-    public class ConflueneConnection
+    public class ConfluenceConnection
     {
         public string ServerType { get; set; }
 

@@ -13,9 +13,9 @@ namespace QuestionImporter
 {
     public class Importer
     {
-        private ConflueneConnection SourceConnection { get; set; }
+        private ConfluenceConnection SourceConnection { get; set; }
 
-        private ConflueneConnection DestinationConnection { get; set; }
+        private ConfluenceConnection DestinationConnection { get; set; }
 
         private SystemRepository sourceRepository { get; set; }
 
@@ -518,13 +518,13 @@ namespace QuestionImporter
                     baseUrl = baseUrl.Remove(baseUrl.Length - 1);
                 }
             }
-            SourceConnection = new ConflueneConnection
+            SourceConnection = new ConfluenceConnection
             {
                 ServerType = serverType.ToUpper(),
                 ConnectionString = confluenceConnectionString,
                 BaseUrl = baseUrl
             };
-            DestinationConnection = new ConflueneConnection
+            DestinationConnection = new ConfluenceConnection
             {
                 ServerType = serverType.ToUpper(),
                 ConnectionString = confluenceConnectionString,
