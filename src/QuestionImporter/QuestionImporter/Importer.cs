@@ -249,8 +249,8 @@ namespace QuestionImporter
             // Get Answer_ID from SOURCE_ID (ANSWER_ID). Get Question_ID from SOURCE_ID (Question_ID), Update Question_ID > accepted answer = answer_ID
             Print("\nBegin importing question acceptances...");
             sw = System.Diagnostics.Stopwatch.StartNew();
-            var btflAcceptedAnswer = sourceRepository.GetConfluenceQuestionAcceptances();
-            foreach (var acceptance in btflAcceptedAnswer)
+            var confluenceAcceptances = sourceRepository.GetConfluenceQuestionAcceptances();
+            foreach (var acceptance in confluenceAcceptances)
             {
                 var answer = destinationRepository.GetWelriVelQuestionBySourceId((decimal)acceptance.ANSWER_ID);
                 if (answer != null)
@@ -270,16 +270,16 @@ namespace QuestionImporter
             // Get Post_ID from SOURCE_ID (ANSWER_ID). 
             Print("\nBegin importing question votes...");
             sw = System.Diagnostics.Stopwatch.StartNew();
-            var btflVotes = sourceRepository.GetConfluenceQuestionVotes();
-            var ubdatedPosts = new List<long>();
-            foreach (var vote in btflVotes)
+            var confluenceVotes = sourceRepository.GetConfluenceQuestionVotes();
+            var updatedPosts = new List<long>();
+            foreach (var vote in confluenceVotes)
             {
                 var post = destinationRepository.GetWelriVelQuestionBySourceId((decimal)vote.TARGET_ID);
                 if (post != null)
                 {
-                    ubdatedPosts.Add(post.ID);
+                    updatedPosts.Add(post.ID);
                     var voteType = vote.WEIGHT > 0 ? 1 : 2;
-                    var eliteVote = new AO_144497_VOTES
+                    var welriVelVote = new AO_144497_VOTES
                     {
                         VOTE_TYPE_ID = voteType,
                         BOUNTY_AMOUNT = 0,
@@ -287,11 +287,11 @@ namespace QuestionImporter
                         POST_ID = post.ID,
                         USER_ID = vote.USER_KEY
                     };
-                    destinationRepository.UpdateWelriVelVote(eliteVote);
+                    destinationRepository.UpdateWelriVelVote(welriVelVote);
                     progressflag = UpdateProgressFlag(progressflag);
                 }
             }
-            destinationRepository.UpdatePostScore(ubdatedPosts);
+            destinationRepository.UpdatePostScore(updatedPosts);
             #endregion
 
             sw.Stop();
@@ -386,10 +386,10 @@ namespace QuestionImporter
                 var contentEntity = child.ChildNodes.FirstOrDefault(x => x.Name.Equals("ri:content-entity", StringComparison.OrdinalIgnoreCase));
                 if (contentEntity != null)
                 {
-                    var contentId1 = contentEntity.Attributes.FirstOrDefault(x => x.Name.Equals("ri:content-id", StringComparison.OrdinalIgnoreCase));
-                    if (contentId1 != null)
+                    var contentIdAttribute = contentEntity.Attributes.FirstOrDefault(x => x.Name.Equals("ri:content-id", StringComparison.OrdinalIgnoreCase));
+                    if (contentIdAttribute != null)
                     {
-                        contentId = contentId1.Value;
+                        contentId = contentIdAttribute.Value;
                     }
                 }
             }
