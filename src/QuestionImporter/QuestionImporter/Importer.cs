@@ -252,10 +252,10 @@ namespace QuestionImporter
             var confluenceAcceptances = sourceRepository.GetConfluenceQuestionAcceptances();
             foreach (var acceptance in confluenceAcceptances)
             {
-                var answer = destinationRepository.GetWelriVelQuestionBySourceId((decimal)acceptance.ANSWER_ID);
+                var answer = destinationRepository.GetWelriVelQuestionBySourceId(acceptance.ANSWER_ID);
                 if (answer != null)
                 {
-                    var question = destinationRepository.GetWelriVelQuestionBySourceId((decimal)acceptance.QUESTION_ID);
+                    var question = destinationRepository.GetWelriVelQuestionBySourceId(acceptance.QUESTION_ID);
                     if (question != null)
                     {
                         destinationRepository.UpdateWelriVelAcceptedAnswer(question.ID, answer.ID);
@@ -274,7 +274,7 @@ namespace QuestionImporter
             var updatedPosts = new List<long>();
             foreach (var vote in confluenceVotes)
             {
-                var post = destinationRepository.GetWelriVelQuestionBySourceId((decimal)vote.TARGET_ID);
+                var post = destinationRepository.GetWelriVelQuestionBySourceId(vote.TARGET_ID);
                 if (post != null)
                 {
                     updatedPosts.Add(post.ID);
@@ -501,7 +501,6 @@ namespace QuestionImporter
                 Print("No config file found.");
                 return;
             }
-            data = data.ToArray();
 
             var instanceType = data[0].Split(new[] { ";#" }, StringSplitOptions.RemoveEmptyEntries);
             var serverType = instanceType[0].Trim();
