@@ -129,7 +129,7 @@ namespace QuestionImporter
                     POST_TYPE_ID = 1,
                     BODY = body,
                     BODY_TEXT = bodyText,
-                    ACCEPTED_ANSWER_ID = 0, //updated in next step
+                    ACCEPTED_ANSWER_ID = 0, //updated with the acceptances
                     ANSWER_COUNT = answerCount,
                     COMMENT_COUNT = 0,
                     CREATION_DATE = (long)GetMillisecondFrom111970(question.CREATIONDATE),
@@ -141,7 +141,7 @@ namespace QuestionImporter
                     LAST_EDIT_DATE = (long)GetMillisecondFrom111970(question.LASTMODDATE),
                     OWNER_DISPLAY_NAME = owner,
                     OWNER_USER_ID = question.CREATOR,
-                    SCORE = 0, //updated in step 3
+                    SCORE = 0, //updated with the votes
                     SPACE_KEY = spaceKey,
                     TAGS = tagstring,
                     VIEW_COUNT = 0,
@@ -182,7 +182,7 @@ namespace QuestionImporter
                         POST_TYPE_ID = 2,
                         BODY = body,
                         BODY_TEXT = bodyText,
-                        ACCEPTED_ANSWER_ID = 0, //updated in next step
+                        ACCEPTED_ANSWER_ID = 0, //updated with the acceptances
                         ANSWER_COUNT = 0,
                         COMMENT_COUNT = 0,
                         CREATION_DATE = (long)GetMillisecondFrom111970(answer.CREATIONDATE),
@@ -194,7 +194,7 @@ namespace QuestionImporter
                         LAST_EDIT_DATE = (long)GetMillisecondFrom111970(answer.LASTMODDATE),
                         OWNER_DISPLAY_NAME = owner,
                         OWNER_USER_ID = answer.CREATOR,
-                        SCORE = 0, //updated in step 3
+                        SCORE = 0, //updated with the votes
                         SPACE_KEY = spaceKey,
                         TAGS = string.Empty,
                         VIEW_COUNT = 0,
